@@ -218,7 +218,7 @@ namespace MD5lib
         {
             if (aryInput == null)
             {
-                return new byte[0x0];
+                return new byte[0];
             }
 
             Sha256Digest objDigest = new Sha256Digest();
