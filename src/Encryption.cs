@@ -793,7 +793,7 @@ namespace MD5lib
             {
                 hexInput = hexInput.Substring(1);
             }
-            if (hexInput.Length < LegacyEncryptionIvByteSize || hexInput.Length % 2 != 0 || !IsHexString(hexInput))
+            if (hexInput.Length < NonceByteSize * 2 || hexInput.Length % 2 != 0 || !IsHexString(hexInput))
             {
                 return "";
             }
